@@ -1,4 +1,4 @@
-namespace NationalInstruments.Devmon {
+namespace NationalInstruments.Devmon.Properties {
     
     
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]

@@ -123,7 +123,7 @@ namespace NationalInstruments.Devmon {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Version {0}.
+        ///   Looks up a localized string similar to {0} Version {1}.
         /// </summary>
         public static string ApplicationVersionFormat {
             get {
@@ -269,7 +269,8 @@ namespace NationalInstruments.Devmon {
         /// <summary>
         ///   Looks up a localized string similar to C Series / USB Device Software Monitor.
         ///This application notifies you when a device is plugged in via USB.
-        ///After plugging a device in, follow the instructions in the window to get started..
+        ///After plugging a device in, follow the instructions in the window to get started.
+        ///Assembly version {0}.
         /// </summary>
         public static string VersionDescription {
             get {
