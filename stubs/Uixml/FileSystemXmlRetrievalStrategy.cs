@@ -25,7 +25,8 @@ namespace NationalInstruments.Internal.Uixml
             var settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Parse, XmlResolver = null };
             try
             {
-                using (var reader = XmlReader.Create(Path.Combine(_folder, fileName), settings))
+                using (var stream = File.OpenRead(Path.Combine(_folder, fileName)))
+                using (var reader = XmlReader.Create(stream, settings))
                 {
                     while (reader.Read())
                     {
