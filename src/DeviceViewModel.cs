@@ -23,6 +23,7 @@ namespace NationalInstruments.Devmon
         private PropertyBag _bag;
         private CommandDefinition _defaultCommand;
         private bool _defaultCommandCached;
+        private bool _isLastItem;
 
         #endregion
 
@@ -55,6 +56,22 @@ namespace NationalInstruments.Devmon
         #region Properties
 
         public bool IsOpen { get; set; }
+
+        /// <summary>
+        /// True for the last device in the tray window's list, which draws no separator under it.
+        /// </summary>
+        public bool IsLastItem
+        {
+            get { return _isLastItem; }
+            set
+            {
+                if (_isLastItem != value)
+                {
+                    _isLastItem = value;
+                    OnPropertyChanged("IsLastItem");
+                }
+            }
+        }
 
         public bool PreventNotifications
         {

@@ -50,7 +50,7 @@ namespace NationalInstruments.Devmon
             if (left < workArea.Left) left = workArea.Left;
 
             this.Left = Math.Min(left, leftMax);
-            double topMax = workArea.Bottom - Height;
+            double topMax = workArea.Bottom - ActualHeight;
             Top = Forms.Cursor.Position.Y < (workArea.Bottom / 2) ? workArea.Top : topMax;
         }
 

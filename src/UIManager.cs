@@ -3,6 +3,7 @@ using Forms = System.Windows.Forms;
 using NationalInstruments.Internal.Uixml;
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -79,6 +80,7 @@ namespace NationalInstruments.Devmon
         public UIManager(IHardwareNotifier notifier)
         {
             BoundDevices = new ObservableCollection<DeviceViewModel>();
+            BoundDevices.CollectionChanged += BoundDevices_CollectionChanged;
             _deviceNotificationViewMap = new Dictionary<DeviceViewModel, DeviceNotificationView>();
 
             _trayIcon = new Forms.NotifyIcon
@@ -263,6 +265,15 @@ namespace NationalInstruments.Devmon
                 ShowTrayNotification(
                 StringLibrary.ApplicationName, 
                 StringLibrary.ApplicationIsRunning);
+            }
+        }
+
+        private void BoundDevices_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            // Only the last of the bound devices is marked as the last item.
+            foreach (DeviceViewModel deviceViewModel in BoundDevices)
+            {
+                deviceViewModel.IsLastItem = deviceViewModel == BoundDevices.Last();
             }
         }
 
