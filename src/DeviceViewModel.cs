@@ -201,7 +201,7 @@ namespace NationalInstruments.Devmon
         {
             // A missing model number reads as 0 and a missing serial as empty. All settings
             // lookups use this pair as the device key.
-            get { return (uint)Bag.GetPropertyOrDefault(AttributeTag.ModelNumber, 0); }
+            get { return (uint)Bag.GetPropertyOrDefault(AttributeTag.ModelNumber, 0u); }
         }
 
         public string Serial

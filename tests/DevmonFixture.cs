@@ -23,6 +23,7 @@ namespace NationalInstruments.Devmon.Tests
     public sealed class DevmonFixture : IDisposable
     {
         public const string AppID = "DevmonTestApp";
+        public const string Dev1 = "ModelName='Bound' ModelNumber='100' SerialNumber='S1'";
         private const string InstallerKey = @"Software\National Instruments\Common\Installer\";
 
         private readonly string _root = Path.Combine(Path.GetTempPath(), "devmon-tests-" + Guid.NewGuid().ToString("N"));
@@ -67,7 +68,7 @@ namespace NationalInstruments.Devmon.Tests
   </Definition>
 </Templates>");
             Environment.SetEnvironmentVariable(HardwareManager.DevicesFileVariable, _devicesFile);
-            SetDevice("Dev1", "ModelName='Bound' ModelNumber='100' SerialNumber='S1'");
+            SetDevice("Dev1", Dev1);
             SetDevice("Dev2", "ModelName='Other' ModelNumber='999' SerialNumber='S2'");
             WriteDevices();
             ResetSettings();
@@ -111,16 +112,21 @@ namespace NationalInstruments.Devmon.Tests
         }
 
         /// <summary>
-        /// Empties the stored user settings and makes SettingsManager load them again.
+        /// Stores these user settings (none by default) and makes SettingsManager load them.
         /// </summary>
         public static void ResetSettings(string stored = "")
         {
             Properties.Settings.Default.UserSettings = stored;
+            Properties.Settings.Default.Save();
             ReloadSettings();
         }
 
+        /// <summary>
+        /// Makes SettingsManager load the user settings again from where they are stored.
+        /// </summary>
         public static void ReloadSettings()
         {
+            Properties.Settings.Default.Reload();
             typeof(SettingsManager).GetField("_userSettingsInstance", BindingFlags.Instance | BindingFlags.NonPublic)
                 .SetValue(SettingsManager.Instance, null);
         }
