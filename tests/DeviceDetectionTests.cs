@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using NationalInstruments.Internal.Uixml;
 using Xunit;
 
 namespace NationalInstruments.Devmon.Tests
@@ -30,6 +32,29 @@ namespace NationalInstruments.Devmon.Tests
             // Of the RunAsDefault commands the highest weight wins, and the first on a tie.
             Assert.Equal("demo.documentation", device.SavedCommandID);
             Assert.Equal("Manual", device.SavedCommandName);
+        }
+
+        [Fact]
+        public void StartStopsOnDefinitionsItCannotLoadAndGoesOnPastDuplicateIDs()
+        {
+            try
+            {
+                _fixture.WriteDefinition(XmlItemManager.BindingsFile, "<!DOCTYPE Bindings []><Bindings />");
+                Assert.Equal("Unable to load UIXML Bindings", Assert.Throws<Exception>(() => NotificationManager.Instance.Start()).Message);
+
+                _fixture.WriteDefinitions();
+                _fixture.WriteDefinition(XmlItemManager.SharedTemplatesFile, "<Templates>");
+                Assert.Equal("Unable to load Shared Templates Bindings", Assert.Throws<Exception>(() => NotificationManager.Instance.Start()).Message);
+
+                _fixture.WriteDefinitions();
+                _fixture.WriteDefinition(XmlItemManager.BindingsFile, "<Bindings><Binding ID='twice' /><Binding ID='twice' /></Bindings>");
+                NotificationManager.Instance.Start();
+            }
+            finally
+            {
+                _fixture.WriteDefinitions();
+                NotificationManager.Instance.Start();
+            }
         }
     }
 }

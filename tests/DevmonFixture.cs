@@ -26,6 +26,28 @@ namespace NationalInstruments.Devmon.Tests
         public const string Dev1 = "ModelName='Bound' ModelNumber='100' SerialNumber='S1'";
         private const string InstallerKey = @"Software\National Instruments\Common\Installer\";
 
+        private const string Bindings = @"<Bindings>
+  <Binding ID='bound' Definition='demo'><Property Tag='ModelNumber' Value='100' /></Binding>
+  <Binding ID='by-name' Definition='demo'><Property Tag='ModelName' Value='NoNumber' /></Binding>
+</Bindings>";
+
+        private const string SharedTemplates = @"<Templates>
+  <Definition ID='demo'>
+    <Command ID='demo.configure' Caption='Configure' RunAsDefault='true' Weight='1'>
+      <Launch AppID='" + AppID + @"' Arguments='--device {DriverItemName0} --serial {SerialNumber}' />
+    </Command>
+    <Command ID='demo.documentation' Caption='Manual' RunAsDefault='true' Weight='5'>
+      <Browse Url='https://example.com/{ModelName}' />
+    </Command>
+    <Command ID='demo.relative' Caption='Relative' RunAsDefault='true' Weight='5'>
+      <Browse Url='manuals/{ModelName}' />
+    </Command>
+    <Command ID='demo.missing' Caption='Not installed'>
+      <Launch AppID='NotInstalled' />
+    </Command>
+  </Definition>
+</Templates>";
+
         private readonly string _root = Path.Combine(Path.GetTempPath(), "devmon-tests-" + Guid.NewGuid().ToString("N"));
         private readonly string _devicesFile;
         private readonly Dictionary<string, string> _devices = new Dictionary<string, string>();
@@ -47,27 +69,9 @@ namespace NationalInstruments.Devmon.Tests
                 machine.CreateSubKey(InstallerKey).SetValue("NIDIR", _root + Path.DirectorySeparatorChar);
                 machine.CreateSubKey(RegistryLaunchStrategy.ApplicationsKey + AppID).SetValue("Path", ScriptPath);
             }
-            WriteDefinition(XmlItemManager.BindingsFile, @"<Bindings>
-  <Binding ID='bound' Definition='demo'><Property Tag='ModelNumber' Value='100' /></Binding>
-  <Binding ID='by-name' Definition='demo'><Property Tag='ModelName' Value='NoNumber' /></Binding>
-</Bindings>");
-            WriteDefinition(XmlItemManager.SharedTemplatesFile, @"<Templates>
-  <Definition ID='demo'>
-    <Command ID='demo.configure' Caption='Configure' RunAsDefault='true' Weight='1'>
-      <Launch AppID='" + AppID + @"' Arguments='--device {DriverItemName0} --serial {SerialNumber}' />
-    </Command>
-    <Command ID='demo.documentation' Caption='Manual' RunAsDefault='true' Weight='5'>
-      <Browse Url='https://example.com/{ModelName}' />
-    </Command>
-    <Command ID='demo.relative' Caption='Relative' RunAsDefault='true' Weight='5'>
-      <Browse Url='manuals/{ModelName}' />
-    </Command>
-    <Command ID='demo.missing' Caption='Not installed'>
-      <Launch AppID='NotInstalled' />
-    </Command>
-  </Definition>
-</Templates>");
+            WriteDefinitions();
             Environment.SetEnvironmentVariable(HardwareManager.DevicesFileVariable, _devicesFile);
+
             SetDevice("Dev1", Dev1);
             SetDevice("Dev2", "ModelName='Other' ModelNumber='999' SerialNumber='S2'");
             WriteDevices();
@@ -129,6 +133,15 @@ namespace NationalInstruments.Devmon.Tests
             Properties.Settings.Default.Reload();
             typeof(SettingsManager).GetField("_userSettingsInstance", BindingFlags.Instance | BindingFlags.NonPublic)
                 .SetValue(SettingsManager.Instance, null);
+        }
+
+        /// <summary>
+        /// Writes the definitions the tests rely on, in place of any others.
+        /// </summary>
+        public void WriteDefinitions()
+        {
+            WriteDefinition(XmlItemManager.BindingsFile, Bindings);
+            WriteDefinition(XmlItemManager.SharedTemplatesFile, SharedTemplates);
         }
 
         public void WriteDefinition(string fileName, string xml)
