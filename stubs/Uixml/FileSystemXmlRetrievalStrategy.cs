@@ -32,7 +32,6 @@ namespace NationalInstruments.Internal.Uixml
                     {
                         if (reader.NodeType == XmlNodeType.DocumentType)
                         {
-                            root = null;
                             return XmlLoadResult.Error_XmlDisallowed;
                         }
                         if (reader.NodeType == XmlNodeType.Element)
