@@ -49,24 +49,23 @@ namespace NationalInstruments.SystemApi.Hardware
             foreach (var device in listed)
             {
                 PropertyBag bag;
-                if (_items.TryGetValue(device.Key, out bag))
+                var isNew = !_items.TryGetValue(device.Key, out bag);
+                if (isNew)
                 {
-                    // Setting a value raises the bag's own changed, added or removed event.
-                    foreach (AttributeTag tag in Enum.GetValues(typeof(AttributeTag)))
-                    {
-                        object value;
-                        device.Value.TryGetValue(tag, out value);
-                        bag[tag] = value;
-                    }
-                    continue;
+                    bag = _items[device.Key] = new PropertyBag();
                 }
-                bag = new PropertyBag();
-                foreach (var value in device.Value)
+                // On a known device, setting a value raises the bag's own changed, added or removed
+                // event.
+                foreach (AttributeTag tag in Enum.GetValues(typeof(AttributeTag)))
                 {
-                    bag[value.Key] = value.Value;
+                    object value;
+                    device.Value.TryGetValue(tag, out value);
+                    bag[tag] = value;
                 }
-                _items[device.Key] = bag;
-                ItemAdded?.Invoke(this, new HardwareItemEventArgs { Item = bag });
+                if (isNew)
+                {
+                    ItemAdded?.Invoke(this, new HardwareItemEventArgs { Item = bag });
+                }
             }
             RefreshAllComplete?.Invoke(this, EventArgs.Empty);
         }
