@@ -139,6 +139,18 @@ namespace NationalInstruments.Devmon
             get { return (PreventNotifications) ? StringLibrary.DoNothing : SettingsManager.Instance.GetDeviceSavedCommandName(ModelNumber, Serial); }
         }
 
+        /// <summary>
+        /// The saved command's name for the tray window's action button, null while it is empty.
+        /// </summary>
+        public string CaptionForSavedCommand
+        {
+            get
+            {
+                var savedCommandName = SavedCommandName;
+                return string.IsNullOrEmpty(savedCommandName) ? null : savedCommandName;
+            }
+        }
+
         public string SavedCommandID
         {
             get { return SettingsManager.Instance.GetDeviceSavedCommandID(ModelNumber, Serial); }
@@ -356,6 +368,7 @@ namespace NationalInstruments.Devmon
             OnPropertyChanged("PreventNotifications");
             OnPropertyChanged("HasSavedCommand");
             OnPropertyChanged("SavedCommandName");
+            OnPropertyChanged("CaptionForSavedCommand");
             OnPropertyChanged("SavedCommandID");
         }
 
