@@ -60,9 +60,8 @@ namespace NationalInstruments.Devmon
             {
                 _partTitleBar.MouseDown -= TitleBar_MouseDown;
             }
-            // Only a DockPanel is picked up. Any other element with this name leaves dragging
-            // unhooked.
-            _partTitleBar = GetTemplateChild(PartTitleBar) as DockPanel;
+            // Any Panel with this name, as the template part declares, hooks up dragging.
+            _partTitleBar = GetTemplateChild(PartTitleBar) as Panel;
             if (_partTitleBar != null)
             {
                 _partTitleBar.MouseDown += TitleBar_MouseDown;

@@ -230,10 +230,13 @@ namespace NationalInstruments.Devmon
         /// </summary>
         private static void SetKeyValue(RegistryHive hive, string registryPath, string lookupKey, object value, RegistryView view = RegistryView.Registry32)
         {
-            var key = RegistryKey.OpenBaseKey(hive, view).CreateSubKey(registryPath);
-            if (key != null)
+            using (var baseKey = RegistryKey.OpenBaseKey(hive, view))
+            using (var key = baseKey.CreateSubKey(registryPath))
             {
-                key.SetValue(lookupKey, value);
+                if (key != null)
+                {
+                    key.SetValue(lookupKey, value);
+                }
             }
         }
 
@@ -242,8 +245,11 @@ namespace NationalInstruments.Devmon
         /// </summary>
         private static object GetKeyValue(RegistryHive hive, string registryPath, string lookupKey, RegistryView view = RegistryView.Registry32)
         {
-            var key = RegistryKey.OpenBaseKey(hive, view).OpenSubKey(registryPath);
-            return key == null ? null : key.GetValue(lookupKey);
+            using (var baseKey = RegistryKey.OpenBaseKey(hive, view))
+            using (var key = baseKey.OpenSubKey(registryPath))
+            {
+                return key == null ? null : key.GetValue(lookupKey);
+            }
         }
 
         #endregion

@@ -45,13 +45,16 @@ namespace NationalInstruments.Devmon
             // Start window in mouse x/y position, kept inside the work area
             WindowStartupLocation = WindowStartupLocation.Manual;
             Rect workArea = SystemParameters.WorkArea;
+            // The cursor is in physical pixels; the work area and the window are in device-independent units.
+            Point cursor = PresentationSource.FromVisual(this).CompositionTarget.TransformFromDevice
+                .Transform(new Point(Forms.Cursor.Position.X, Forms.Cursor.Position.Y));
             double leftMax = workArea.Right - Width;
-            double left = Forms.Cursor.Position.X - (Width / 2);
+            double left = cursor.X - (Width / 2);
             if (left < workArea.Left) left = workArea.Left;
 
             this.Left = Math.Min(left, leftMax);
             double topMax = workArea.Bottom - ActualHeight;
-            Top = Forms.Cursor.Position.Y < (workArea.Bottom / 2) ? workArea.Top : topMax;
+            Top = cursor.Y < (workArea.Bottom / 2) ? workArea.Top : topMax;
         }
 
         /// <summary>

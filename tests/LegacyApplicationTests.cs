@@ -68,7 +68,9 @@ namespace NationalInstruments.Devmon.Tests
             {
                 foreach (var product in Products)
                 {
-                    machine.DeleteSubKeyTree(Vendor + product, false);
+                    // Deleted with the trailing backslash that some keys are written and read with:
+                    // Mono's registry keeps a stale open key when the names differ.
+                    machine.DeleteSubKeyTree(Vendor + product + @"\", false);
                 }
                 machine.DeleteSubKeyTree(RegistryLaunchStrategy.ApplicationsKey + Strategy.LegacyMaxGUID, false);
             }

@@ -17,8 +17,8 @@ namespace NationalInstruments.Internal.Uixml
         /// </summary>
         public virtual string LookupAppParameter(string appID, string name)
         {
-            using (var key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32)
-                .OpenSubKey(ApplicationsKey + appID))
+            using (var baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
+            using (var key = baseKey.OpenSubKey(ApplicationsKey + appID))
             {
                 return key == null ? null : key.GetValue(name) as string;
             }
