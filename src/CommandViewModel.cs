@@ -116,7 +116,7 @@ namespace NationalInstruments.Devmon
 
         #region public methods        
 
-        public bool RunCommand(PropertyBag Bag, bool rememberCommand)
+        public bool RunCommand(PropertyBag bag, bool rememberCommand)
         {
             if (null == CommandDefinition)
             {
@@ -131,7 +131,7 @@ namespace NationalInstruments.Devmon
                 {
                     // UriKind.Absolute makes a relative URL throw; the catch below turns that into
                     // false.
-                    Uri uri = new Uri(((BrowseAction)action).GetUrl(Bag), UriKind.Absolute);
+                    Uri uri = new Uri(((BrowseAction)action).GetUrl(bag), UriKind.Absolute);
                     Process.Start(uri.ToString());
                 }
                 else if (action is LaunchAction)
@@ -140,7 +140,7 @@ namespace NationalInstruments.Devmon
 
                     String path = launchAction.Path;
 
-                    String arguments = launchAction.GetArguments(Bag);
+                    String arguments = launchAction.GetArguments(bag);
                     // Empty or null arguments start the path alone.
                     if (String.IsNullOrEmpty(arguments))
                     {

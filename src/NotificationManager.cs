@@ -187,10 +187,10 @@ namespace NationalInstruments.Devmon
                 bag.PropertyAdded += PropertyBag_PropertyChanged;
                 bag.PropertyRemoved += PropertyBag_PropertyChanged;
 
-                bool bagBound;
+                bool hasCommands;
                 // A bag that does not bind yet gets no view model here. It is added later if a
                 // property change makes it bind.
-                if (_xmlItemManager.Bind(bag, out bagBound))
+                if (_xmlItemManager.Bind(bag, out hasCommands))
                 {
                     _bagMap[bag] = new DeviceViewModel(bag, _xmlItemManager);
                     OnDeviceAdded(_bagMap[bag]);

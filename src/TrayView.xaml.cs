@@ -128,7 +128,7 @@ namespace NationalInstruments.Devmon
         /// Opens the settings menu on a left click; a ContextMenu normally opens only on right
         /// click.
         /// </summary>
-        private void SettingsButton_Click(object sender, RoutedEventArgs and)
+        private void SettingsButton_Click(object sender, RoutedEventArgs e)
         {
             if (sender is Button button)
             {
@@ -136,7 +136,7 @@ namespace NationalInstruments.Devmon
                 contextMenu.PlacementTarget = button;
                 contextMenu.Placement = System.Windows.Controls.Primitives.PlacementMode.Bottom;
                 contextMenu.IsOpen = true;
-                and.Handled = true;
+                e.Handled = true;
             }
         }
     }
