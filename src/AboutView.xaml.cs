@@ -2,10 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Reflection;
 using System.Windows;
-using NationalInstruments.Devmon;
 using NationalInstruments.Internal.Media;
-using Resources = NationalInstruments.Devmon.Resources;
-using StringLibrary = NationalInstruments.Devmon.StringLibrary;
 
 namespace NationalInstruments.Devmon
 {

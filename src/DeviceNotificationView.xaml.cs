@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using NationalInstruments.Devmon.Controls;
 using NationalInstruments.Internal.Media;
-using Resources = NationalInstruments.Devmon.Resources;
 
 namespace NationalInstruments.Devmon
 {

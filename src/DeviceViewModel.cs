@@ -372,11 +372,11 @@ namespace NationalInstruments.Devmon
             OnPropertyChanged("SavedCommandID");
         }
 
-        private void LoadedDefinitionCallback(NationalInstruments.Internal.Uixml.XmlLoadResult result, ItemDefinition definition, object state)
+        private void LoadedDefinitionCallback(XmlLoadResult result, ItemDefinition definition, object state)
         {
             // A definition with duplicate IDs is still used as if it had loaded successfully.
-            if (result == NationalInstruments.Internal.Uixml.XmlLoadResult.Success ||
-                result == NationalInstruments.Internal.Uixml.XmlLoadResult.Error_DuplicateIDInDefinition)
+            if (result == XmlLoadResult.Success ||
+                result == XmlLoadResult.Error_DuplicateIDInDefinition)
             {
                 _itemDefinition = definition;
                 // Clears the cache before DefaultCommand is read below, so the choice is
@@ -397,7 +397,7 @@ namespace NationalInstruments.Devmon
 
                 // state is the callback given to BeginLoadItemDefinition. It is null when the
                 // definition is reloaded after a hotplug.
-                if ((Action)state != null)
+                if (state != null)
                 {
                     ((Action)state)();
                 }

@@ -260,7 +260,7 @@ namespace NationalInstruments.Devmon
                         {
                             _bagMap[bag] = _unboundMap[bag];
                             _unboundMap.Remove(bag);
-                            OnDeviceAdded((_bagMap[bag]));
+                            OnDeviceAdded(_bagMap[bag]);
                         }
 
                         OnDeviceChanged(_bagMap[bag]);

@@ -102,14 +102,14 @@ namespace NationalInstruments.Devmon
         {
             get
             {
-                return Devmon.RegistryManager.RunAtStartup;
+                return RegistryManager.RunAtStartup;
             }
             set
             {
                 // This setting lives in the registry, not in the XML user settings.
-                if (value != Devmon.RegistryManager.RunAtStartup)
+                if (value != RegistryManager.RunAtStartup)
                 {
-                    Devmon.RegistryManager.RunAtStartup = value;
+                    RegistryManager.RunAtStartup = value;
                     OnRunAtStartupChanged();
                 }
             }

@@ -313,7 +313,6 @@ namespace NationalInstruments.Devmon
 
         private void TrayIcon_Clicked(object sender, EventArgs e)
         {
-            var mouseEventArgs = (Forms.MouseEventArgs)e;
             IconClicked?.Invoke(this, e);
             OpenTrayView();
         }
