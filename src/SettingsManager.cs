@@ -285,7 +285,7 @@ namespace NationalInstruments.Devmon
 
         #endregion
 
-        #region UXIML Setings
+        #region UIXML Settings
 
         /// <summary>
         /// True for a device never seen before, or when its saved command was set automatically as
